@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.AvaloniaUI;
+
+public class AvaloniaApp : Avalonia.Application
+{
+}
+
+public class AvaloniaViewPresenter
+{
+}

@@ -1,0 +1,14 @@
+namespace Daldevel.RemoteDesktopManager;
+
+public enum DpiAwareness
+{
+    Default,
+    SystemAware,
+    DpiUnaware,
+    PerMonitorV2
+}
+
+public enum UIEngine
+{
+    WinForms
+}
