@@ -1,4 +1,5 @@
 namespace Daldevel.RemoteDesktopManager.Properties;
+
 public class Options
 {
     public bool AvaloniaEnableWinUIComposition;
