@@ -91,9 +91,9 @@ public static class Program
                 return exitCode.Value;
             }
 
-            var isFirstInstance = !InstanceManager.CheckInstance(true);
+            var isOtherInstanceRunning = !InstanceManager.CheckInstance(true);
 
-            if (!ConsoleManager.RestartSwitchFound & isFirstInstance)
+            if (!ConsoleManager.RestartSwitchFound & isOtherInstanceRunning)
             {
                 return ApplicationManager.OpenOtherInstance(null);
             }
